@@ -1,0 +1,42 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using System.Collections;
+using System.Collections.Generic;
+
+/// <summary>
+/// Scene numbers are build indices from the build settings; each handler plays the click on
+/// audioPlay before switching.
+/// </summary>
+public class ButtonManager : MonoBehaviour
+{
+    [SerializeField] AudioPlays audioPlay;
+
+    IEnumerable<WaitForSecondsRealtime> Delay(float delay)
+    {
+        yield return new WaitForSecondsRealtime(delay);
+    }
+    public void MainMenuButton()
+    {
+        audioPlay.PlayButtonClick();
+        Delay(0.5f);
+        SceneManager.LoadScene(0);
+    }
+    public void CreditButton()
+    {
+        audioPlay.PlayButtonClick();
+        Delay(0.5f);
+        SceneManager.LoadScene(2);
+    }
+    public void PlayButton()
+    {
+        audioPlay.PlayButtonClick();
+        Delay(0.5f);
+        SceneManager.LoadScene(1);
+    }
+    public void QuitButton()
+    {
+        audioPlay.PlayButtonClick();
+        Delay(0.5f);
+        Application.Quit();
+    }
+}
