@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public int GetInstanceID() => id;
 
-        public override string ToString() => name;
-
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) =>
             Engine.Instantiate(original, position);
 

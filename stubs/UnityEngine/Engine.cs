@@ -208,7 +208,7 @@ namespace UnityEngine
                     if (pair.Value) Tell(pair.Key, "OnTriggerStay2D");
                     continue;
                 }
-                if (touched) Tell(pair.Key, "OnTriggerExit2D");
+                if (touched && wasTrigger) Tell(pair.Key, "OnTriggerExit2D");
                 Tell(pair.Key, pair.Value ? "OnTriggerEnter2D" : "OnCollisionEnter2D");
             }
             foreach (KeyValuePair<(Collider2D, Collider2D), bool> pair in before)
