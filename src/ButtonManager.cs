@@ -11,32 +11,29 @@ public class ButtonManager : MonoBehaviour
 {
     [SerializeField] AudioPlays audioPlay;
 
-    IEnumerable<WaitForSecondsRealtime> Delay(float delay)
+    IEnumerator Delay(float delay, System.Action then)
     {
         yield return new WaitForSecondsRealtime(delay);
+        then();
     }
     public void MainMenuButton()
     {
         audioPlay.PlayButtonClick();
-        Delay(0.5f);
-        SceneManager.LoadScene(0);
+        StartCoroutine(Delay(0.5f, () => SceneManager.LoadScene(0)));
     }
     public void CreditButton()
     {
         audioPlay.PlayButtonClick();
-        Delay(0.5f);
-        SceneManager.LoadScene(2);
+        StartCoroutine(Delay(0.5f, () => SceneManager.LoadScene(2)));
     }
     public void PlayButton()
     {
         audioPlay.PlayButtonClick();
-        Delay(0.5f);
-        SceneManager.LoadScene(1);
+        StartCoroutine(Delay(0.5f, () => SceneManager.LoadScene(1)));
     }
     public void QuitButton()
     {
         audioPlay.PlayButtonClick();
-        Delay(0.5f);
-        Application.Quit();
+        StartCoroutine(Delay(0.5f, () => Application.Quit()));
     }
 }

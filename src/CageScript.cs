@@ -516,7 +516,10 @@ public class CageScript : MonoBehaviour
         if (destroyedCount > 0)
         {
             StartCoroutine(ShowDyingPeople());
-            audioPlay.PlaySquash();
+            if (audioPlay != null)
+            {
+                audioPlay.PlaySquash();
+            }
         }
     }
     
@@ -651,7 +654,10 @@ public class CageScript : MonoBehaviour
         // break sound then replaces the entry sound on the shared source.
         currentCount += spaceToUse;
         Debug.Log($"Enemy ({enemy.Type}) placed in cage. Space required: {spaceToUse}, currentCount: {currentCount}");
-        audioPlay.PlayCageInside();
+        if (audioPlay != null)
+        {
+            audioPlay.PlayCageInside();
+        }
         
         if (currentCount > capacity)
         {

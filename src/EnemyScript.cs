@@ -204,12 +204,10 @@ public class EnemyScript : MonoBehaviour
 
     void HandleInputDrag()
     {
-        // Every enemy runs this on each click, so the scream plays once per enemy present, not
-        // once per hit. audioPlay is assigned in Start and must be found in the scene, or this
-        // throws.
+        // Every enemy runs this on each click; only the enemy under the cursor screams.
+        // audioPlay is assigned in Start and must be found in the scene, or a hit throws.
         if (Input.GetMouseButtonDown(0))
         {
-            audioPlay.PlayPeopleScream();
             // The object's screen depth is kept so ScreenToWorldPoint maps the cursor onto the
             // enemy's plane. The same depth is reused for the whole drag.
             objectScreenZ = cam.WorldToScreenPoint(transform.position).z;
@@ -222,6 +220,7 @@ public class EnemyScript : MonoBehaviour
             // child collider start the drag.
             if (hit != null && hit.transform.IsChildOf(transform))
             {
+                audioPlay.PlayPeopleScream();
                 dragging = true;
                 // Offset keeps the grab point under the cursor rather than snapping the enemy's
                 // pivot to it.

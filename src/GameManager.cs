@@ -544,22 +544,21 @@ public class GameManager : MonoBehaviour
         return false;
     }
 
-    IEnumerable<WaitForSecondsRealtime> Delay(float delay)
+    IEnumerator Delay(float delay, System.Action then)
     {
         yield return new WaitForSecondsRealtime(delay);
+        then();
     }
    
     public void RetryButton()
     {
         audioPlay.PlayButtonClick();
-        Delay(0.5f);
-        SceneManager.LoadScene(1);
+        StartCoroutine(Delay(0.5f, () => SceneManager.LoadScene(1)));
     }
 
     public void MainMenuButton()
     {
         audioPlay.PlayButtonClick();
-        Delay(0.5f);
-        SceneManager.LoadScene(0);
+        StartCoroutine(Delay(0.5f, () => SceneManager.LoadScene(0)));
     }
 }

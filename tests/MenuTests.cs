@@ -9,15 +9,16 @@ public class MenuTests
         Assert.Equal("Play", play.Show()["Play"]);
 
         Assert.Contains("audio: buttonClick", play.Do("click Credits"));
-        Screen credits = play.Show();
+        Assert.Equal("Play", play.Show()["Play"]); // the click plays out before the switch
+        Screen credits = new Screen(play.Do("wait 0.5", "show"));
         Assert.Equal("Credits", credits["Credits Text"]);
         Assert.Null(credits["Play"]);
 
         Assert.Contains("audio: buttonClick", play.Do("click MainMenu"));
-        Assert.Equal("Credits", play.Show()["Credits"]);
+        Assert.Equal("Credits", new Screen(play.Do("wait 0.5", "show"))["Credits"]);
 
         Assert.Contains("audio: buttonClick", play.Do("click Play"));
-        Screen game = play.Show();
+        Screen game = new Screen(play.Do("wait 0.5", "show"));
         Assert.Equal("Score: 0", game["Score"]);
         Assert.Null(game["Play"]);
     }
@@ -27,6 +28,8 @@ public class MenuTests
     {
         using Play play = new Play();
         Assert.Contains("audio: buttonClick", play.Do("click Quit"));
+        Assert.False(play.Ended);
+        play.Do("wait 0.5");
         Assert.True(play.Ended);
     }
 }

@@ -11,7 +11,7 @@ public class PeopleTests
     public void TheFirstFrameSpawnsOnePersonAtTheRightEdge()
     {
         using Play play = new Play();
-        Assert.Single(Regex.Matches(play.Do("click Play"), "audio: counterUp"));
+        Assert.Single(Regex.Matches(play.Do("click Play", "wait 0.5"), "audio: counterUp"));
         Screen screen = play.Show();
         Assert.Equal("1 / 20 People", screen["People"]);
         Person person = Assert.Single(screen.People);
@@ -124,12 +124,11 @@ public class PeopleTests
         Assert.Equal("Highest Score: 0", screen["Final High Score"]);
         Assert.DoesNotContain("audio: counterUp", play.Do("wait 5"));
 
-        play.Do("click Retry");
-        Screen retried = play.Show();
+        Screen retried = new Screen(play.Do("click Retry", "wait 0.5", "show"));
         Assert.Equal("1 / 20 People", retried["People"]);
         Assert.Null(retried["Retry"]);
 
-        play.Do("wait 42", "click MainMenu");
+        play.Do("wait 42", "click MainMenu", "wait 0.5");
         Assert.Equal("Play", play.Show()["Play"]);
     }
 }

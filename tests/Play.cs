@@ -28,7 +28,7 @@ sealed class Play : IDisposable
     public static Play Game(string prefsFile = null)
     {
         Play play = new Play(prefsFile);
-        play.Do("click Play");
+        play.Do("click Play", "wait 0.5");
         return play;
     }
 
