@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.Collections;
-using System.Collections.Generic;
 
 /// <summary>
 /// Scene numbers are build indices from the build settings; each handler plays the click on
