@@ -546,7 +546,7 @@ public class CageScript : MonoBehaviour
 
         // Check if enemy is within reasonable distance from cage center
         // Adjust radius as needed based on your cage and enemy sizes
-        float distanceToCager = Vector2.Distance(transform.position, enemy.transform.position);
+        float distanceToCage = Vector2.Distance(transform.position, enemy.transform.position);
         Collider2D cageCollider = GetComponent<Collider2D>();
         
         if (cageCollider != null)
@@ -556,7 +556,7 @@ public class CageScript : MonoBehaviour
         }
         
         // Fallback: use distance-based check
-        return distanceToCager < 0.5f;
+        return distanceToCage < 0.5f;
     }
 
     /// <summary>
