@@ -69,24 +69,24 @@ public class EnemyScript : MonoBehaviour
 
         if (cam != null)
         {
-            float left = cam.transform.position.x;
-            float top = cam.transform.position.y;
+            float centerX = cam.transform.position.x;
+            float centerY = cam.transform.position.y;
 
             // The camera centre is used as the reference point. Spawning right of it walks the
             // enemy horizontally to the centre's x, spawning below walks it up to the centre's y.
             // The right side takes precedence, and the 0.001 margin stops an enemy placed exactly
             // on the centre from entering.
-            bool spawnedRight = transform.position.x > left + 0.001f;
-            bool spawnedBelow = transform.position.y < top - 0.001f;
+            bool spawnedRight = transform.position.x > centerX + 0.001f;
+            bool spawnedBelow = transform.position.y < centerY - 0.001f;
 
             if (spawnedRight)
             {
-                enterTarget = new Vector2(left, transform.position.y);
+                enterTarget = new Vector2(centerX, transform.position.y);
                 roamState = RoamState.Entering;
             }
             else if (spawnedBelow)
             {
-                enterTarget = new Vector2(transform.position.x, top);
+                enterTarget = new Vector2(transform.position.x, centerY);
                 roamState = RoamState.Entering;
             }
             else
