@@ -447,10 +447,10 @@ public class EnemyScript : MonoBehaviour
         if (isDead)
             return;
 
-        GameManager gmcheck = FindObjectOfType<GameManager>();
-        if (gmcheck != null)
+        GameManager gameManager = FindObjectOfType<GameManager>();
+        if (gameManager != null)
         {
-            gmcheck.UnregisterEnemy(SpaceRequired);
+            gameManager.UnregisterEnemy(SpaceRequired);
         }
     }
 
